@@ -194,7 +194,7 @@ namespace Repository.Account
         //------------------------------------------------------------------------------
         private static async Task<int?> InsertNewUser(System.Data.IDbConnection connection, User user)
         {
-            var perfilDegustacao = user.IsTrial ? "Y" : "N";
+            var perfilDegustacao = user.isTrial ? "Y" : "N";
             // The second statement reads the id back by login. If the login already existed,
             // FirstOrDefault may return the older row's id.
             var strSQL = $@"INSERT INTO users (login, nome, tipo_perfil, dataCadastro, perfilDegustacao)

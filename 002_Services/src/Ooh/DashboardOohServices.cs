@@ -6,25 +6,25 @@ using Entities;
 using Entities._Enum;
 using Entities._Shared;
 using Entities.Ooh;
-using Repository.FollowUp;
+using Repository.CodigosOp;
 using Repository.Ooh;
 using Services.Helpers;
 
 namespace Services.Ooh
 {
     /// <summary>
-    /// Builds the OOH dashboard payloads from DashboardOohRepository and FollowUpPainelRepository.
+    /// Builds the OOH dashboard payloads from DashboardOohRepository and CodigosOpPainelRepository.
     /// The table name's first letter ("R" or "I") selects which branches and labels apply.
     /// </summary>
     public class DashboardOohServices
     {
         private readonly DashboardOohRepository _dashboardOohRepository;
-        private readonly FollowUpPainelRepository _followUpPainelRepository;
+        private readonly CodigosOpPainelRepository _followUpPainelRepository;
 
         public DashboardOohServices()
         {
             _dashboardOohRepository = new DashboardOohRepository();
-            _followUpPainelRepository = new FollowUpPainelRepository();
+            _followUpPainelRepository = new CodigosOpPainelRepository();
         }
 
         public async Task<PeriodRevenue> GetPeriod()

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using Entities._Shared;
-using Repository._Shared;
+using Repository.Gratuitos;
 
 namespace Services._Shared
 {

@@ -1,0 +1,8 @@
+namespace Entities.Gratuitos
+{
+    public class Regiao
+    {
+        public int idRegiao { get; set; }
+        public string descricaoRegiao { get; set; }
+    }
+}

@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+
+namespace Entities._Shared
+{
+    public class Filtros
+    {
+        public Periodo periodo { get; set; }
+        public List<int> idsVeiculos { get; set; }
+        public Permissao permissao { get; set; }
+    }
+}
