@@ -81,7 +81,7 @@ namespace SqlServer
                     case Kind.Time: Byte(0x29).Byte(7); break;
                     default: Byte(0xE7).UInt16(8000).Bytes(collation); break;
                 }
-                BVarChar(column.Name);
+                BVarChar(column.Name.Length > 128 ? "" : column.Name);
             }
         }
 
