@@ -82,7 +82,8 @@ namespace Tests
 
             Assert.Equal(3, new AssociePainelRepository().Get(3).Single().IdAssocieStatus);
             var editor = Db.MySql<int>("SELECT cod_editor FROM filiado_web WHERE razao_social = 'Editora Sol'");
-            Assert.Equal(2, Db.MySql<int>("SELECT cod_filiado FROM website WHERE cod_editor = @editor AND website = 'https://www.sol.com.br' AND flag_status = 'Y'", new { editor }));
+            var site = Db.Sql<int>("SELECT [idWebsite] FROM [dbo].[website] WHERE [website] = 'https://sol.com.br/'");
+            Assert.Equal(site, Db.MySql<int>("SELECT cod_filiado FROM website WHERE cod_editor = @editor AND website = 'https://www.sol.com.br' AND flag_status = 'Y'", new { editor }));
         }
 
         [Fact]

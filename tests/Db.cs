@@ -16,13 +16,19 @@ namespace Tests
             using (var connection = BaseRepository.ConnectionMySQL()) return connection.ExecuteScalar<T>(sql, param);
         }
 
-        public static void MySql(string sql, object param = null) => MySql<object>(sql, param);
+        public static void MySql(string sql, object param = null)
+        {
+            using (var connection = BaseRepository.ConnectionMySQL()) connection.Execute(sql, param);
+        }
 
         public static T Sql<T>(string sql, object param = null)
         {
             using (var connection = BaseRepository.ConnectionSQL("OOH")) return connection.ExecuteScalar<T>(sql, param);
         }
 
-        public static void Sql(string sql, object param = null) => Sql<object>(sql, param);
+        public static void Sql(string sql, object param = null)
+        {
+            using (var connection = BaseRepository.ConnectionSQL("OOH")) connection.Execute(sql, param);
+        }
     }
 }
