@@ -42,6 +42,7 @@ namespace SqlServer
 
         private static void Serve(TcpClient client)
         {
+            client.NoDelay = true;
             using (client)
             using (var stream = client.GetStream())
             {
@@ -52,14 +53,23 @@ namespace SqlServer
                         var (type, message) = ReadMessage(stream);
                         if (message == null) return;
                         var response = new TdsWriter();
-                        switch (type)
+                        try
                         {
-                            case 0x12: PreLogin(response); break;
-                            case 0x10: Login(response); break;
-                            case 0x01: Batch(response, message); break;
-                            case 0x03: Rpc(response, message); break;
-                            case 0x06: response.Done(0xFD, 0x20, 0, 0); break;
-                            default: response.Done(0xFD, 0, 0, 0); break;
+                            switch (type)
+                            {
+                                case 0x12: PreLogin(response); break;
+                                case 0x10: Login(response); break;
+                                case 0x01: Batch(response, message); break;
+                                case 0x03: Rpc(response, message); break;
+                                case 0x06: response.Done(0xFD, 0x20, 0, 0); break;
+                                default: response.Done(0xFD, 0, 0, 0); break;
+                            }
+                        }
+                        catch (Exception e)
+                        {
+                            response = new TdsWriter();
+                            response.Error(e.Message);
+                            response.Done(0xFD, 0x02, 0, 0);
                         }
                         WriteMessage(stream, response.ToArray());
                     }
@@ -155,42 +165,34 @@ namespace SqlServer
         {
             lock (database)
             {
-                try
+                using (var command = database.CreateCommand())
                 {
-                    using (var command = database.CreateCommand())
+                    command.CommandText = TSql.Translate(sql, false);
+                    foreach (var parameter in parameters) command.Parameters.AddWithValue("@" + parameter.Key, parameter.Value ?? DBNull.Value);
+                    using (var reader = command.ExecuteReader())
                     {
-                        command.CommandText = TSql.Translate(sql, false);
-                        foreach (var parameter in parameters) command.Parameters.AddWithValue("@" + parameter.Key, parameter.Value ?? DBNull.Value);
-                        using (var reader = command.ExecuteReader())
+                        bool anyResult = false;
+                        do
                         {
-                            bool anyResult = false;
-                            do
+                            if (reader.FieldCount == 0) continue;
+                            anyResult = true;
+                            var rows = new List<object[]>();
+                            var declared = new string[reader.FieldCount];
+                            while (reader.Read())
                             {
-                                if (reader.FieldCount == 0) continue;
-                                anyResult = true;
-                                var rows = new List<object[]>();
-                                var declared = new string[reader.FieldCount];
-                                while (reader.Read())
-                                {
-                                    var row = new object[reader.FieldCount];
-                                    reader.GetValues(row);
-                                    rows.Add(row);
-                                    for (int i = 0; i < declared.Length; i++) declared[i] ??= Declared(reader, i);
-                                }
-                                var columns = new List<Column>();
-                                for (int i = 0; i < reader.FieldCount; i++) columns.Add(Column.For(reader.GetName(i), declared[i], rows, i));
-                                w.ColumnMetadata(columns, Collation);
-                                foreach (var row in rows) w.Row(columns, row);
-                                w.Done(done, 0x11, 0xC1, rows.Count);
-                            } while (reader.NextResult());
-                            if (!anyResult || reader.RecordsAffected > 0) w.Done(done, 0x11, 0xC3, Math.Max(reader.RecordsAffected, 0));
-                        }
+                                var row = new object[reader.FieldCount];
+                                reader.GetValues(row);
+                                rows.Add(row);
+                                for (int i = 0; i < declared.Length; i++) declared[i] ??= Declared(reader, i);
+                            }
+                            var columns = new List<Column>();
+                            for (int i = 0; i < reader.FieldCount; i++) columns.Add(Column.For(reader.GetName(i), declared[i], rows, i));
+                            w.ColumnMetadata(columns, Collation);
+                            foreach (var row in rows) w.Row(columns, row);
+                            w.Done(done, 0x11, 0xC1, rows.Count);
+                        } while (reader.NextResult());
+                        if (!anyResult || reader.RecordsAffected > 0) w.Done(done, 0x11, 0xC3, Math.Max(reader.RecordsAffected, 0));
                     }
-                }
-                catch (SqliteException e)
-                {
-                    w.Error(e.Message);
-                    w.Done(done, 0x03, 0, 0);
                 }
             }
         }
