@@ -12,12 +12,12 @@ namespace Repository.Base
     /// </summary>
     public static class BaseRepository
     {
+        private static readonly JsonElement ConnectionStrings = JsonDocument.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "appsettings.json")))
+            .RootElement.GetProperty("ConnectionStrings");
+
         private static string ConnectionString(string name)
         {
-            using (var settings = JsonDocument.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "appsettings.json"))))
-            {
-                return settings.RootElement.GetProperty("ConnectionStrings").GetProperty(name).GetString();
-            }
+            return ConnectionStrings.GetProperty(name).GetString();
         }
 
         public static MySqlConnection ConnectionMySQL()
