@@ -36,7 +36,7 @@ namespace Tests
                 new { id = 12, veiculo = 100, anunciante = 500, status = 1, inicio = new DateTime(2026, 3, 1), fim = new DateTime(2026, 3, 2) },
                 new { id = 13, veiculo = 100, anunciante = 500, status = 5, inicio = new DateTime(2026, 4, 1), fim = new DateTime(2026, 4, 2) }
             });
-            Db.Sql("INSERT INTO [dbo].[CampanhaOp] VALUES (10, 'OP1', 30, 1), (10, 'OP2', 30, 1)");
+            Db.Sql("INSERT INTO [dbo].[CampanhaOp] VALUES (10, 'OP1', 15, 1), (10, 'OP2', 20, 1)");
             var previsto = "INSERT INTO [dbo].[CampanhaDashboardPrevisto] VALUES (@data, @dia, 10, @ponto, @ponto, @circuito, @ponto, @codigo, @nome, 'Setor', @uf, @uf, @estado, @cidadeId, @cidade, 0, 2, @telas, @telas, @telas, @previsto)";
             Db.Sql(previsto, new[] { 1, 2 }.SelectMany(d => new[]
             {
@@ -152,7 +152,7 @@ namespace Tests
 
             Assert.Equal(24, dados.CircuitoDayParts.Count);
             var oito = dados.CircuitoDayParts[8];
-            Assert.Equal(("08:00", 65, 360), (oito.HoraFormatada, oito.Realizado, oito.MaxPrevistoNoDia));
+            Assert.Equal(("08:00", 65, 633), (oito.HoraFormatada, oito.Realizado, oito.MaxPrevistoNoDia));
             Assert.Equal(0, dados.CircuitoDayParts[7].Realizado);
             Assert.Equal(75, dados.TotalCircuitoDayParts.Realizado);
             Assert.Equal(new[] { ("rj", 30), ("sp", 120) }, dados.CircuitoEstadoMap.OrderBy(m => m.Key).Select(m => (m.Key, m.Value)));

@@ -216,6 +216,7 @@ namespace SqlServer
             }
             sql = Regex.Replace(sql, @"STUFF\(\s*\(\s*SELECT\s+','\s*\+\s*([\w\.\[\]]+)(.*?)FOR\s+XML\s+PATH\s*\(\s*''\s*\)\s*\)\s*,\s*1\s*,\s*1\s*,\s*''\s*\)", "(SELECT group_concat($1, ',')$2)", Options);
             sql = Regex.Replace(sql, @"\bISNULL\s*\(", "IFNULL(", Options);
+            sql = Regex.Replace(sql, @"\bAVG\s*\(([^()]*)\)", "(SUM($1) / COUNT($1))", Options);
             sql = Regex.Replace(sql, @"CONVERT\s*\(\s*VARCHAR\s*\(\s*10\s*\)\s*,\s*([^,()]+?)\s*,\s*103\s*\)", "strftime('%d/%m/%Y', $1)", Options);
             sql = Regex.Replace(sql, @"DATEDIFF\s*\(\s*day\s*,\s*([^,()]+?)\s*,\s*([^,()]+?)\s*\)", "CAST(julianday(date($2)) - julianday(date($1)) AS INTEGER)", Options);
             sql = Regex.Replace(sql, @"\bAS\s+decimal\s*(\(\s*\d+\s*(,\s*\d+\s*)?\))?\s*\)", "AS REAL)", Options);
