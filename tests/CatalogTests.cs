@@ -21,8 +21,8 @@ namespace Tests
                 INSERT INTO website (cod_filiado, exibicao, flag_status, flag_stand_by) VALUES (7, 'Portal', 'Y', 'N'), (8, 'Parado', 'Y', 'Y');
                 INSERT INTO gra_dados_gratuito_planner (idPublicacao, ano, mes, auditado) VALUES (45, 2016, 3, 'S'), (45, 2016, 11, 'S'), (45, 2016, 12, NULL);
                 INSERT INTO ooh_certificado VALUES (46, 2017, 5, 'S'), (46, 2017, 6, 'N');
-                INSERT INTO dados_complementares VALUES (7, 2016, 3, NULL), (7, 2016, 4, 5), (7, 2017, 4, NULL);
-                INSERT INTO metricas_certificadas VALUES (7, '2016-03-10', 'Y'), (7, '2016-04-10', 'Y'), (7, '2017-04-10', 'Y')");
+                INSERT INTO dados_complementares VALUES (7, 2016, 3, NULL), (8, 2016, 3, NULL), (7, 2016, 4, 5), (7, 2017, 4, NULL);
+                INSERT INTO metricas_certificadas VALUES (7, '2016-03-10', 'Y'), (8, '2016-03-20', 'Y'), (7, '2016-04-10', 'Y'), (7, '2017-04-10', 'Y')");
             var repository = new CertificatesRepository();
 
             Assert.Equal(new[] { 45 }, (await repository.FetchListVehicles(3)).Select(v => v.IdVehicle));
@@ -30,8 +30,9 @@ namespace Tests
             Assert.Equal(new[] { 46 }, (await repository.FetchListVehicles(6)).Select(v => v.IdVehicle));
 
             Assert.Equal(new[] { "CDG_112016_45.pdf", "CDG_032016_45.pdf" }, (await repository.FetchListCertificates(3, new[] { "45" })).Select(c => c.Certificate));
-            var web = (await repository.FetchListCertificates(4, new[] { "7" })).Single();
-            Assert.Equal(("certificado_7_2016_03.pdf", new DateTime(2016, 3, 1)), (web.Certificate, web.Period));
+            var web = (await repository.FetchListCertificates(4, new[] { "7", "8" })).OrderBy(c => c.Certificate);
+            Assert.Equal(new[] { ("Portal", "certificado_7_2016_03.pdf", new DateTime(2016, 3, 1)), ("Parado", "certificado_8_2016_03.pdf", new DateTime(2016, 3, 1)) },
+                web.Select(c => (c.Vehicle, c.Certificate, c.Period)));
             Assert.Equal(new[] { "CDOOH_052017_46.pdf" }, (await repository.FetchListCertificates(6, new[] { "46" })).Select(c => c.Certificate));
             Assert.Null(await repository.FetchListCertificates(3, new string[0]));
         }
