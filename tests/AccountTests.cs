@@ -124,6 +124,8 @@ namespace Tests
             Assert.Equal("Portal", (await userRepository.FetchCompany(new User { IdProfile = 2, IdCompany = 20 })).Company);
             Assert.Equal("Portal", (await userRepository.FetchCompany(new User { IdProfile = 4, IdCompany = 20 })).Company);
             Assert.Equal("Jornal", (await userRepository.FetchCompany(new User { IdProfile = 3, IdCompany = 30 })).Company);
+            Assert.Null((await userRepository.FetchCompany(new User { IdProfile = 3, IdCompany = 31 })).Company);
+            Assert.Null((await userRepository.FetchCompany(new User { IdProfile = 5, IdCompany = 30 })).Company);
 
             var consumo = await userRepository.FetchCompany(new User { IdProfile = 1, IdCompany = 10, Permissions = "35" });
             Assert.Equal(3, consumo.IdAccess);

@@ -40,11 +40,11 @@ namespace Tests
             Assert.Equal(new[] { "Ana", "Bia" }, associe.Responsaveis.Select(r => r.Nome));
             Assert.Equal(new[] { "Sol Diário", "Sol Web" }, associe.Veiculos.Select(v => v.Titulo));
             Assert.Equal(new DateTime(2020, 1, 1), associe.Veiculos[0].DataLancamento);
-            Assert.Equal("NULL", repository.Get(1002).Pedido.Estados);
+            Assert.Null(repository.Get(1002).Pedido.Estados);
         }
 
         [Fact]
-        public void ApplicationWithoutOutletsIsRefusedAndUnknownIsEmpty()
+        public void RefusedApplicationSavesNothingAndUnknownIsEmpty()
         {
             var repository = new AssocieRepository();
 
@@ -54,6 +54,13 @@ namespace Tests
             Assert.Null(associe.Pedido);
             Assert.Empty(associe.Responsaveis);
             Assert.Empty(associe.Veiculos);
+
+            var longPhone = Application(1004, "Nacional", "Lua");
+            longPhone.Responsaveis[1].Telefone = "(11) 3333-4444 / (11) 99999-8888 ramal 12";
+            Assert.NotEqual("OK", repository.Post(longPhone));
+            Assert.Null(repository.Get(1004).Pedido);
+            Assert.Empty(repository.Get(1004).Responsaveis);
+            Assert.Equal("OK", repository.Post(Application(1004, "Nacional", "Lua")));
         }
 
         [Fact]

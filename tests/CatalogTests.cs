@@ -58,6 +58,7 @@ namespace Tests
 
             Assert.Equal(new[] { 3 }, repository.Post(Filtros(2015, 7, "33")).Select(r => r.idVeiculo));
             Assert.Equal(3, repository.Post(Filtros(2015, 7, "33; DROP TABLE publicacao")).Count());
+            Assert.Throws<NullReferenceException>(() => repository.Post(new Filtros { periodo = new Periodo { ano = 2015, mes = 7 } }));
             Assert.Equal(new[] { 1, 1 }, repository.Post(Filtros(2015, 7, null, 1)).Select(r => r.idVeiculo));
             Assert.Equal(new[] { "Indústria" }, repository.Post(Filtros(2015, 12, "0,0,0")).Select(r => r.discriminacao));
         }
@@ -68,7 +69,7 @@ namespace Tests
             Db.MySql(@"DELETE FROM publicacao; DELETE FROM circulacao_revista; DELETE FROM tipo_periodicidade; DELETE FROM periodo_certificados;
                 INSERT INTO publicacao (codPublicacao, nomePublicacao, codCirculacao) VALUES (1, 'Sol', 2), (2, 'Lua', 3), (3, 'Fora', 8);
                 INSERT INTO tipo_periodicidade VALUES (1, 'Mensal'), (2, 'Semanal');
-                INSERT INTO periodo_certificados VALUES (3, 2016, 3);
+                INSERT INTO periodo_certificados VALUES (3, 2017, 1), (3, 2016, 3);
                 INSERT INTO circulacao_revista VALUES (1, 1, 2015, 9), (1, 1, 2016, 2), (2, 2, 2015, 6), (2, 2, 2016, 6), (3, 2, 2016, 1), (1, 1, 2015, 4)");
 
             var tipos = new TipoPeriodicidadeRepository().Get().OrderBy(t => t.idTipoPeriodicidade).ToList();

@@ -75,6 +75,9 @@ namespace Tests
 
             Assert.True(await repository.CodigosOpUpdate(10, new[] { new CampanhaOp { IdCampanha = 10, CodigoOp = "OP3", Tempo = 15 } }));
             Assert.Equal(new[] { ("OP3", 15) }, (await repository.CampanhaOp(10)).Select(c => (c.CodigoOp, c.Tempo)));
+            var tooLong = new CampanhaOp { IdCampanha = 10, CodigoOp = "OP5 " + new string('0', 50), Tempo = 15 };
+            Assert.False(await repository.CodigosOpUpdate(10, new[] { new CampanhaOp { IdCampanha = 10, CodigoOp = "OP4", Tempo = 15 }, tooLong }));
+            Assert.Equal(new[] { "OP3" }, (await repository.CampanhaOp(10)).Select(c => c.CodigoOp));
             Assert.True(await repository.CodigosOpUpdate(10, new CampanhaOp[0]));
             Assert.Empty(await repository.CampanhaOp(10));
         }
@@ -84,8 +87,11 @@ namespace Tests
         {
             var repository = new CodigosOpPainelRepository();
 
-            var own = (await repository.Campanhas(new User { IdCompany = 30, IdProfile = 3 }, null, false)).Single();
+            var own = (await repository.Campanhas(new User { IdCompany = 30, IdProfile = 3 }, new List<int> { 500 }, false)).Single();
             Assert.Equal((10, "Painéis SA", "Painéis PI", "Ativa", 2), (own.IdCampanha, own.Veiculo, own.VeiculoPI, own.StatusCampanha, own.QtdCodigosOp));
+            Assert.Empty(await repository.Campanhas(new User { IdCompany = 30, IdProfile = 3 }, new List<int> { 501 }, false));
+            Assert.Empty(await repository.Campanhas(new User { IdCompany = 30, IdProfile = 3 }, new List<int>(), false));
+            Assert.Equal(10, (await repository.Campanhas(new User { IdCompany = 30, IdProfile = 3 }, new List<int>(), true)).Single().IdCampanha);
             Assert.Equal(new[] { 10, 11 }, (await repository.Campanhas(new User { IdCompany = 47, IdProfile = 3 }, null, false)).Select(c => c.IdCampanha).OrderBy(i => i));
             Assert.Equal(new[] { 10, 11 }, (await repository.Campanhas(new User { IdCompany = 31, IdProfile = 2 }, null, false)).Select(c => c.IdCampanha).OrderBy(i => i));
             Assert.Null(await repository.Campanhas(null, null, false));
@@ -160,6 +166,13 @@ namespace Tests
             Assert.Equal(("02/03/2026 (segunda)", "P2"), (dados.PontosNaoReportados.Single().Dia, dados.PontosNaoReportados.Single().Codigo));
             Assert.Equal(3, dados.PontosReportados.Count());
             Assert.Equal(150, dados.TotalPontosReportados.Realizado);
+
+            // No circuit selected reads every circuit, with no selected screens to give a capacity.
+            dados = await new DashboardOohServices().DadosCircuitos("Realizado", 10, new int[0]);
+            Assert.Equal((150, 65, 0, 0m), (dados.TotalExibicoesDias.Realizado, dados.CircuitoDayParts[8].Realizado, dados.CircuitoDayParts[8].MaxPrevistoNoDia, dados.CircuitoDayParts[8].PercentualMaxPrevistoNoDia));
+            Db.Sql("DELETE FROM [dbo].[CampanhaOp]");
+            dados = await new DashboardOohServices().DadosCircuitos("Realizado", 10, new[] { 1, 2 });
+            Assert.Equal((65, 0), (dados.CircuitoDayParts[8].Realizado, dados.CircuitoDayParts[8].MaxPrevistoNoDia));
         }
 
         [Fact]
@@ -180,6 +193,11 @@ namespace Tests
             Assert.Equal("Inválidas", dados.ExibicoesDiasChart.SerieData[0].Name);
             Assert.Equal(25, dados.TotalExibicoesDias.Realizado);
             Assert.Null(dados.PontosNaoReportados);
+
+            // With no indicator rows the screens are averaged over the planned days.
+            Db.Sql("DELETE FROM [dbo].[CampanhaDashboardInvalidado] WHERE [IdCampanha] = 10");
+            dados = await new DashboardOohServices().DadosCircuitos("Invalidado", 10, new[] { 1, 2 });
+            Assert.Equal(new[] { 1, 2 }, dados.CidadesTelas.OrderBy(c => c.Uf).Select(c => c.TelasPrevisto));
         }
 
         [Fact]

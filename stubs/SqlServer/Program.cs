@@ -1,6 +1,7 @@
 // SQL Server stand-in: a small server on 127.0.0.1:1433 that speaks enough TDS 7.4 for the real
 // System.Data.SqlClient (Encrypt=False) and runs the T-SQL it receives on one SQLite database,
-// turned into SQLite by TSql.Translate. Every database name reaches that one database.
+// turned into SQLite by TSql.Translate. Every database name reaches that one database. A client's
+// transaction (begin, commit, rollback) holds that database until it ends.
 // Usage: SqlServer <schema.sql>
 using System;
 using System.Collections.Generic;
@@ -8,6 +9,7 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.Data.Sqlite;
 
@@ -43,6 +45,7 @@ namespace SqlServer
         private static void Serve(TcpClient client)
         {
             client.NoDelay = true;
+            bool transaction = false;
             using (client)
             using (var stream = client.GetStream())
             {
@@ -62,6 +65,7 @@ namespace SqlServer
                                 case 0x01: Batch(response, message); break;
                                 case 0x03: Rpc(response, message); break;
                                 case 0x06: response.Done(0xFD, 0x20, 0, 0); break;
+                                case 0x0E: transaction = Transaction(response, message, transaction); break;
                                 default: response.Done(0xFD, 0, 0, 0); break;
                             }
                         }
@@ -75,7 +79,41 @@ namespace SqlServer
                     }
                 }
                 catch (IOException) { }
+                finally
+                {
+                    if (transaction) End(false);
+                }
             }
+        }
+
+        /// <summary>
+        /// A transaction manager request: begin (5), commit (7) or rollback (8). A client's open
+        /// transaction holds the database until it ends, so other clients wait, as under a lock.
+        /// </summary>
+        private static bool Transaction(TdsWriter w, byte[] message, bool open)
+        {
+            int request = BitConverter.ToUInt16(message, BitConverter.ToInt32(message, 0));
+            var descriptor = BitConverter.GetBytes(1L);
+            if (request == 5 && !open)
+            {
+                Monitor.Enter(database);
+                Execute(new TdsWriter(), "BEGIN", new Dictionary<string, object>(), 0xFD);
+                w.Byte(0xE3).UInt16(11).Byte(8).Byte(8).Bytes(descriptor).Byte(0);
+            }
+            else if ((request == 7 || request == 8) && open)
+            {
+                End(request == 7);
+                w.Byte(0xE3).UInt16(11).Byte((byte)(request == 7 ? 9 : 10)).Byte(0).Byte(8).Bytes(descriptor);
+            }
+            else throw new NotSupportedException("transaction request " + request);
+            w.Done(0xFD, 0, 0, 0);
+            return request == 5;
+        }
+
+        private static void End(bool commit)
+        {
+            try { Execute(new TdsWriter(), commit ? "COMMIT" : "ROLLBACK", new Dictionary<string, object>(), 0xFD); }
+            finally { Monitor.Exit(database); }
         }
 
         private static (byte, byte[]) ReadMessage(Stream stream)

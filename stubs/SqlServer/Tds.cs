@@ -212,7 +212,8 @@ namespace SqlServer
             if (schema)
             {
                 sql = Regex.Replace(sql, @"\bINT\s+IDENTITY\s*\(\s*\d+\s*,\s*\d+\s*\)(\s+PRIMARY\s+KEY)?", "INTEGER PRIMARY KEY AUTOINCREMENT", Options);
-                return Regex.Replace(sql, @"\bNVARCHAR\s*\(\s*(\d+)\s*\)", "NVARCHAR($1) COLLATE NOCASE", Options);
+                // A text longer than its column is refused, as SQL Server refuses to truncate it.
+                return Regex.Replace(sql, @"(\[\w+\])\s+NVARCHAR\s*\(\s*(\d+)\s*\)", "$1 NVARCHAR($2) COLLATE NOCASE CHECK (length($1) <= $2)", Options);
             }
             sql = Regex.Replace(sql, @"STUFF\(\s*\(\s*SELECT\s+','\s*\+\s*([\w\.\[\]]+)(.*?)FOR\s+XML\s+PATH\s*\(\s*''\s*\)\s*\)\s*,\s*1\s*,\s*1\s*,\s*''\s*\)", "(SELECT group_concat($1, ',')$2)", Options);
             sql = Regex.Replace(sql, @"\bISNULL\s*\(", "IFNULL(", Options);

@@ -157,13 +157,12 @@ namespace Repository.Associe
                 // If the update fails, the MySQL inserts above stay in place.
                 using (IDbConnection cn = BaseRepository.ConnectionSQL("QUAVOMEX"))
                 {
-                    // The timestamp is stored as text in 24-hour format followed by an AM/PM
-                    // marker that depends on the current culture.
+                    // The timestamp is stored as text in 24-hour format.
                     query = string.Format("UPDATE [cysatix].[dbo].[associe]" +
                                         "        SET [idAssocieStatus] = {0}" +
                                         "        ,[dataHoraStatus] = '{1}'" +
                                         "        ,[observacoes] = @observacoes" +
-                                        "        WHERE [protocolo] = {2}", alteraStatus.IdAssocieStatus, DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss tt"), alteraStatus.Protocolo);
+                                        "        WHERE [protocolo] = {2}", alteraStatus.IdAssocieStatus, DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), alteraStatus.Protocolo);
                     cn.Execute(query, new { observacoes = observacao });
                 }
                 msg = "OK";

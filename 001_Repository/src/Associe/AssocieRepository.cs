@@ -112,12 +112,13 @@ namespace Repository.Associe {
 
         /// <summary>
         /// Saves a whole application. It returns "OK" on success or the exception message on
-        /// failure. Each statement runs on its own with no transaction, so a failure partway can
-        /// leave the header saved with only some contacts or outlets.
+        /// failure. The statements run in one transaction, so a failure partway saves nothing.
         /// </summary>
         public string Post(Entities.Associe.Associe associe) {
             try {
                 using (var connection = BaseRepository.ConnectionSQL("QUAVOMEX")) {
+                    connection.Open();
+                    using var transaction = connection.BeginTransaction();
 
                     // Status is always inserted as 1. Both dataHoraStatus and dataHoraSolicitacao
                     // take the request time, so a new application starts with its status time
@@ -146,8 +147,8 @@ namespace Repository.Associe {
                                  VALUES
                                        ({associe.Pedido.Protocolo}
                                        ,1
-                                       ,'{associe.Pedido.DataHoraSolicitacao.ToString("yyyy-MM-dd HH:mm:ss tt") }' 
-                                       ,'{associe.Pedido.DataHoraSolicitacao.ToString("yyyy-MM-dd HH:mm:ss tt") }' 
+                                       ,'{associe.Pedido.DataHoraSolicitacao.ToString("yyyy-MM-dd HH:mm:ss") }' 
+                                       ,'{associe.Pedido.DataHoraSolicitacao.ToString("yyyy-MM-dd HH:mm:ss") }' 
                                        ,@idFiliacao
                                        ,@filiacao
                                        ,@razaoSocial
@@ -183,8 +184,8 @@ namespace Repository.Associe {
                         cidade = associe.Pedido.Cidade,
                         estado = associe.Pedido.Estado,
                         associado = associe.Pedido.Associado,
-                        estados = (associe.Veiculos[0].Contribuicao == "Regional e Web Sites" ? associe.Pedido.Estados : "NULL")
-                    });
+                        estados = (associe.Veiculos[0].Contribuicao == "Regional e Web Sites" ? associe.Pedido.Estados : null)
+                    }, transaction);
 
                     // Every contact row reuses the header's protocol number, which is formatted
                     // into the SQL rather than bound as a parameter.
@@ -210,7 +211,7 @@ namespace Repository.Associe {
                             cargo = responsavel.Cargo,
                             email = responsavel.Email,
                             telefone = responsavel.Telefone
-                        });
+                        }, transaction);
 
                     }
 
@@ -279,9 +280,10 @@ namespace Repository.Associe {
                             exibicaoEstatico = veiculo.ExibicaoEstatico,
                             modalidadeFixo = veiculo.ModalidadeFixo,
                             modalidadeMovel = veiculo.ModalidadeMovel
-                        });
+                        }, transaction);
 
                     }
+                    transaction.Commit();
                 }
 
                 // Callers compare against this literal to detect success, because failures come

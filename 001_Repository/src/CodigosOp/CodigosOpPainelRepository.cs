@@ -105,11 +105,13 @@ namespace Repository.CodigosOp
             if (user != null)
             {
                 // Users of company 47 and users with profile 2 see campaigns from every company.
-                // All other users only see those of their own company.
+                // All other users only see those of their own company and, unless the vehicle
+                // bypass applies, of their advertisers (none when they have no advertisers).
                 if (user.IdCompany != 47 &&
                     user.IdProfile != 2)
                 {
                     whereIdCompany = "AND E.[codFiliado] = @IdCompany";
+                    if (!bypassAnunciante) whereAnunciantes = "AND C.[IdAnunciante] IN @Anunciantes";
                 }
             }
             else
@@ -163,7 +165,7 @@ namespace Repository.CodigosOp
                             " + whereAnunciantes + @"
                             AND CI.Digital = 1;";
 
-                return await connection.QueryAsync<FollowUp>(sql, new { IdCompany = user.IdCompany });
+                return await connection.QueryAsync<FollowUp>(sql, new { IdCompany = user.IdCompany, Anunciantes = anunciantes });
             }
         }
 
@@ -173,17 +175,23 @@ namespace Repository.CodigosOp
             {
                 using (IDbConnection connection = BaseRepository.ConnectionSQL("OOH"))
                 {
+                    // The delete and the inserts run in one transaction, so a failed insert
+                    // keeps the campaign's current codes.
+                    connection.Open();
+                    using var transaction = connection.BeginTransaction();
+
                     //Remoção dos códigos op atuais da campanha
                     string sql = @"DELETE FROM [mooh].[dbo].[CampanhaOp] 
                                         WHERE [IdCampanha] = @IdCampanha;";
 
                     // The current codes are deleted before any insert, so the call replaces the
                     // campaign's whole set of codes rather than merging with it.
-                    await connection.ExecuteAsync(sql, new { IdCampanha = idCampanha });
+                    await connection.ExecuteAsync(sql, new { IdCampanha = idCampanha }, transaction);
 
                     //Caso nenhum código op seja informado, apenas remove os códigos da campanha
                     if (campanhaOps.Count() == 0)
                     {
+                        transaction.Commit();
                         return true;
                     }
 
@@ -200,13 +208,15 @@ namespace Repository.CodigosOp
                     // Dapper runs this INSERT once for each item in campanhaOps, taking
                     // IdCampanha, CodigoOp and Tempo from each item. The result is true when at
                     // least one row was inserted.
-                    return await connection.ExecuteAsync(sql, campanhaOps) >= 1;
+                    var inserted = await connection.ExecuteAsync(sql, campanhaOps, transaction) >= 1;
+                    transaction.Commit();
+                    return inserted;
                 }
             }
             catch
             {
-                // An exception from either the delete or the insert is returned as false instead
-                // of being thrown.
+                // An exception from either the delete or the insert rolls both back and is returned
+                // as false instead of being thrown.
                 return false;
             }
         }

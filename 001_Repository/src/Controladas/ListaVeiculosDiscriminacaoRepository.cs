@@ -28,20 +28,15 @@ namespace Repository.Controladas
                 }
 
                 string condicaoEstado = string.Empty;
-                // If anything in this check throws, for example when permissao is null, the state
-                // filter is dropped and the query runs without it.
-                try
+                // A filter with no permission object throws here rather than running without the
+                // state filter. "0,0,0" means no state restriction. Only digits, commas and spaces
+                // may reach the IN list that is spliced into the SQL. Any other string drops the
+                // state filter.
+                if (filtros.permissao.estados != null && !filtros.permissao.estados.Equals("0,0,0")
+                    && filtros.permissao.estados.All(c => char.IsDigit(c) || c == ',' || c == ' '))
                 {
-                    // "0,0,0" means no state restriction. Only digits, commas and spaces may reach
-                    // the IN list that is spliced into the SQL. Any other string drops the state
-                    // filter.
-                    if (filtros.permissao.estados != null && !filtros.permissao.estados.Equals("0,0,0")
-                        && filtros.permissao.estados.All(c => char.IsDigit(c) || c == ',' || c == ' '))
-                    {
-                        condicaoEstado = "AND P.codUfSede IN (" + filtros.permissao.estados + ")";
-                    }
+                    condicaoEstado = "AND P.codUfSede IN (" + filtros.permissao.estados + ")";
                 }
-                catch { }
 
                 // Print titles, plus format-2 titles with circulation 11, which are reported as
                 // digital. Type 11 is left out here because the second query handles it. A record

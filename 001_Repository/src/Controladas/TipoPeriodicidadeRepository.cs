@@ -43,6 +43,7 @@ namespace Repository.Controladas
                                       periodo_certificados
                                 WHERE 
                                       codTipoCirculacao IN (3) 
+                                ORDER BY 1
                                 LIMIT 1
                            )
                     GROUP BY

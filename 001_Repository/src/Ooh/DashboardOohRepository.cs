@@ -321,6 +321,9 @@ namespace Repository.Ooh
             try
             {
                 var circuitos = string.Join(", ", idCircuitos);
+                // An empty circuit list filters no circuit, as in DadosCircuitosInvalidados.
+                var whereCircuitos = idCircuitos.Length > 0 ? $"AND [IdCircuito] IN ({circuitos})" : string.Empty;
+                var whereCircuitosPrevisto = idCircuitos.Length > 0 ? $"AND CADP.[IdCircuito] IN ({circuitos})" : string.Empty;
 
                 var sql = $" SELECT \r\n" +
                 $"                                                 CA.[IdVeiculo]\r\n" + $"                                              ,CADP.[Data]\r\n" + $"                                              ,CADP.[DiaDaSemana]\r\n" + $"                                              ,CADP.[IdCampanha]\r\n" + $"                                              ,CADP.[IdCircuito]\r\n" + $"                                              ,CADP.[Circuito]\r\n" + $"                                              ,CADP.[CodigoPontoOohFiliado]\r\n" + $"                                              ,CADP.[Ponto]\r\n" + $"                                              ,CADP.[Setor]\r\n" + $"                                              ,CADP.[IdAdminAreaLevel1]\r\n" + $"                                              ,CADP.[AdminAreaLevel1ShortName]\r\n" + $"                                              ,CADP.[AdminAreaLevel1LongName]\r\n" + $"                                              ,CADP.[IdAdminAreaLevel2]\r\n" + $"                                              ,CADP.[AdminAreaLevel2LongName]\r\n" + $"                                              ,CADP.[TotalPrevistoCircuito]\r\n" + $"                                              ,CADP.[QtdDias]\r\n" + $"                                              ,CADP.[TotalTelasCircuitoNoDia]\r\n" + $"                                              ,CADP.[TotalTelasCircuito]\r\n" + $"                                              ,CADP.[Telas] AS TelasPrevisto\r\n" + $"                                              ,CADP.[Previsto]\r\n" +
@@ -332,11 +335,11 @@ namespace Repository.Ooh
                 $"\t\t                                                   [Data]\r\n" + $"\t\t                                                  ,[IdCampanha]\r\n" + $"\t\t                                                  ,[IdCampanhaPontoOoh]\r\n" + $"                                                          ,[IdCircuito]\r\n" + $"\t\t                                                  ,[Telas]\r\n" + $"\t\t                                                  ,SUM([Realizado]) AS Realizado\r\n" +
                 $"\t                                                FROM \r\n" +
                 $"\t\t                                                [mooh].[dbo].[CampanhaDashboard{table}] C\r\n" +
-                $"\t                                                WHERE\r\n" + $"                                                        [IdCampanha] = {idCampanha}\r\n" + $"\t\t                                                AND [IdCircuito] IN ({circuitos})\r\n" + $"                                                        {filtroWhereStatusInvalidadoJoin}\r\n" +
+                $"\t                                                WHERE\r\n" + $"                                                        [IdCampanha] = {idCampanha}\r\n" + $"\t\t                                                {whereCircuitos}\r\n" + $"                                                        {filtroWhereStatusInvalidadoJoin}\r\n" +
                 $"\t                                                GROUP BY\r\n" +
                 $"\t\t                                                 [Data]\r\n" + $"\t\t                                                ,[IdCampanha]\r\n" + $"\t\t                                                ,[IdCampanhaPontoOoh]\r\n" + $"                                                        ,[IdCircuito]\r\n" + $"                                                        ,[Telas]\r\n" + $"                                                   ) CADR ON CADR.[IdCampanha] = CADP.[IdCampanha] \r\n" + $"                                                         AND CADR.[IdCampanhaPontoOoh] = CADP.[IdCampanhaPontoOoh]\r\n" + $"                                                         AND CADR.[IdCircuito] = CADP.[IdCircuito]\r\n" + $"                                                         AND CADR.[Data] = CADP.[Data]\r\n" +
                 $"                                        WHERE\r\n" + $"                                            CADP.[IdCampanha] = {idCampanha}\r\n" +
-                $"\t                                        AND CADP.[IdCircuito] IN ({circuitos})\r\n" +
+                $"\t                                        {whereCircuitosPrevisto}\r\n" +
                 $"                                        ORDER BY \r\n" + $"                                            CADP.[Data];";
 
                 using (var connection = BaseRepository.ConnectionSQL("OOH"))
@@ -360,6 +363,8 @@ namespace Repository.Ooh
             try
             {
                 var circuitos = string.Join(", ", idCircuitos);
+                // An empty circuit list filters no circuit, as in DadosCircuitos.
+                var whereCircuitos = idCircuitos.Length > 0 ? $"AND CADR.[IdCircuito] IN ({circuitos})" : string.Empty;
 
                 var sql = $" SELECT \r\n" +
                 $"\t                                         CADR.[Hora]\r\n" +
@@ -367,7 +372,7 @@ namespace Repository.Ooh
                 $"                                        FROM\r\n" +
                 $"\t                                        [mooh].[dbo].[CampanhaDashboard{table}] CADR\r\n" +
                 $"                                        WHERE\r\n" + $"                                            CADR.[IdCampanha] = {idCampanha}\r\n" +
-                $"\t                                        AND CADR.[IdCircuito] IN ({circuitos})\r\n" +
+                $"\t                                        {whereCircuitos}\r\n" +
                 $"                                        GROUP BY\r\n" + $"                                            CADR.[Hora]\r\n" +
                 $"                                        ORDER BY \r\n" + $"                                            CADR.[Hora];";
 

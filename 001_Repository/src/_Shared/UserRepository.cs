@@ -88,7 +88,10 @@ namespace Repository._Shared
                                     codFiliado = @IdCompany";
                 }
 
+                // A profile with no company query, or a company with no row, leaves the user as it is.
+                if (query == string.Empty) return user;
                 filiado = (await connection.QueryAsync<User>(query, new { user.IdCompany })).FirstOrDefault();
+                if (filiado == null) return user;
                 user.CompanyPermissions = filiado.Permissions;
                 user.Company = filiado.Company;
                 user.IdAccess = filiado.IdAccess;

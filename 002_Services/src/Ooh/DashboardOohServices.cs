@@ -130,9 +130,9 @@ namespace Services.Ooh
                     dashboardDados.IndicadoresInvalidados = totaisInvalidados;
 
                     // For "I" tables, the day count used below to average screens per day is
-                    // replaced by the count from the invalidation totals. So city averages use
-                    // that divisor, not the dates in circuitoDados.
-                    qtdDias = totaisInvalidados.QtdDias;
+                    // replaced by the count from the invalidation totals, when they have days. So
+                    // city averages use that divisor, not the dates in circuitoDados.
+                    if (totaisInvalidados.QtdDias > 0) qtdDias = totaisInvalidados.QtdDias;
 
                     var totaisInvalidadosChart = new ChartLine()
                     {
@@ -278,11 +278,11 @@ namespace Services.Ooh
                         item.Realizado = dado == null ? item.Realizado : dado.Realizado;                      
                         // This is the hourly capacity: plays per screen per hour times the
                         // selected screens. For example, 3600 / 30 = 120, and 120 × 5 screens =
-                        // 600. The same value is set on every hour.
-                        item.MaxPrevistoNoDia = 3600 / mediaTempoOP * telasCircuito;
-                        // Realizado is checked instead of the divisor, so an hour with no plays
-                        // reports 0.
-                        item.PercentualMaxPrevistoNoDia = (item.Realizado == 0 ? 0 : Convert.ToDecimal(item.Realizado * 100) / item.MaxPrevistoNoDia);
+                        // 600. The same value is set on every hour, and 0 with no average time.
+                        item.MaxPrevistoNoDia = mediaTempoOP == 0 ? 0 : 3600 / mediaTempoOP * telasCircuito;
+                        // With no capacity (no average time or no selected screens) the
+                        // percentage is 0.
+                        item.PercentualMaxPrevistoNoDia = (item.MaxPrevistoNoDia == 0 ? 0 : Convert.ToDecimal(item.Realizado * 100) / item.MaxPrevistoNoDia);
                     }
                 }
 
