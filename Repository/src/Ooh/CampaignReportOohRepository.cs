@@ -16,8 +16,12 @@ namespace Repository.Ooh
         {
             using (var connection = BaseRepository.ConnectionSQL("OOH"))
             {
-                var sql = "SELECT  \r\n" +
-                "                     [DataCampanha]\r\n" + "                    ,[QtdePontos]\r\n" + "                    ,[QtdeTelas]\r\n" + "                    ,[QtdeExibicoes]\r\n" + "                  FROM [mooh].[dbo].[CampanhaRelatorio];";
+                var sql = @"SELECT
+                     [DataCampanha]
+                    ,[QtdePontos]
+                    ,[QtdeTelas]
+                    ,[QtdeExibicoes]
+                  FROM [mooh].[dbo].[CampanhaRelatorio];";
 
                 var retorno = connection.Query<CampaignReport>(sql).ToList();
 

@@ -53,24 +53,25 @@ namespace Repository.Ooh
                     return null;
                 }
 
-                var sql = " SELECT DISTINCT\r\n" +
-                "                           C.[IdCampanha] AS Id\r\n" +
-                "                          ,CONCAT('Campanha - ', C.[IdCampanha]) AS Descricao\r\n" +
-                "                          ,CONCAT(CONVERT(VARCHAR(10),DataInicio, 103), ' a ', CONVERT(VARCHAR(10),DataFim, 103)) AS Obs\r\n" +
-                "                      FROM \r\n" +
-                "                            [mooh].[dbo].[Campanha] C\r\n" +
-                "                      INNER JOIN \r\n" +
-                "                            [mooh].[dbo].[Veiculo] V ON V.[IdVeiculo] = C.[IdVeiculo]\r\n" +
-                "                      INNER JOIN\r\n" +
-                "                            [mooh].[dbo].[Company] E ON E.[idCompany] = V.[IdCompany]\r\n" +
-                "                      INNER JOIN\r\n" +
-                "                            [mooh].[dbo].[CampanhaDashboardPrevisto] CDP ON CDP.[IdCampanha] = C.[IdCampanha] \r\n" +
-                "                      INNER JOIN\r\n" +
-                "                            [mooh].[dbo].[CampanhaOp] CO ON CO.[IdCampanha] = C.[IdCampanha]\r\n" +
-                "                      WHERE \r\n" +
-                "                            ((MONTH(C.[DataInicio]) = @mes AND YEAR(C.[DataInicio]) = @ano)\r\n" +
-                "                            OR (MONTH(C.[DataFim]) = @mes AND YEAR(C.[DataFim]) = @ano))\r\n" +
-                "                            " + filtroVeiculo + "\r\n" + "                            " + filtroAnunciante + ";";
+                var sql = $@" SELECT DISTINCT
+                           C.[IdCampanha] AS Id
+                          ,CONCAT('Campanha - ', C.[IdCampanha]) AS Descricao
+                          ,CONCAT(CONVERT(VARCHAR(10),DataInicio, 103), ' a ', CONVERT(VARCHAR(10),DataFim, 103)) AS Obs
+                      FROM
+                            [mooh].[dbo].[Campanha] C
+                      INNER JOIN
+                            [mooh].[dbo].[Veiculo] V ON V.[IdVeiculo] = C.[IdVeiculo]
+                      INNER JOIN
+                            [mooh].[dbo].[Company] E ON E.[idCompany] = V.[IdCompany]
+                      INNER JOIN
+                            [mooh].[dbo].[CampanhaDashboardPrevisto] CDP ON CDP.[IdCampanha] = C.[IdCampanha]
+                      INNER JOIN
+                            [mooh].[dbo].[CampanhaOp] CO ON CO.[IdCampanha] = C.[IdCampanha]
+                      WHERE
+                            ((MONTH(C.[DataInicio]) = @mes AND YEAR(C.[DataInicio]) = @ano)
+                            OR (MONTH(C.[DataFim]) = @mes AND YEAR(C.[DataFim]) = @ano))
+                            {filtroVeiculo}
+                            {filtroAnunciante};";
 
                 using (var connection = BaseRepository.ConnectionSQL("OOH"))
                 {
@@ -88,12 +89,12 @@ namespace Repository.Ooh
         {
             try
             {
-                var sql = $" SELECT \r\n" +
-                $"\t                     CodigoOp\r\n" +
-                $"                    FROM\r\n" +
-                $"\t                    [dbo].[CampanhaOp] C\r\n" +
-                $"                    WHERE\r\n" +
-                $"\t                    [IdCampanha] = {idCampanha};";
+                var sql = $@" SELECT
+                         CodigoOp
+                    FROM
+                        [dbo].[CampanhaOp] C
+                    WHERE
+                        [IdCampanha] = {idCampanha};";
 
                 using (var connection = BaseRepository.ConnectionSQL("OOH"))
                 {
@@ -111,12 +112,12 @@ namespace Repository.Ooh
         {
             try
             {
-                var sql = $" SELECT \r\n" +
-                $"\t                        AVG(Tempo) AS MediaTempo \r\n" +
-                $"                        FROM\r\n" +
-                $"\t                        [dbo].[CampanhaOp]\r\n" +
-                $"                        WHERE\r\n" +
-                $"\t                        IdCampanha  = {idCampanha}";
+                var sql = $@" SELECT
+                            AVG(Tempo) AS MediaTempo
+                        FROM
+                            [dbo].[CampanhaOp]
+                        WHERE
+                            IdCampanha  = {idCampanha}";
 
                 using (var connection = BaseRepository.ConnectionSQL("OOH"))
                 {
@@ -134,20 +135,30 @@ namespace Repository.Ooh
         {
             try
             {
-                var sql = $" SELECT \r\n" +
-                $"\t                     IdCampanha\r\n" +
-                $"                        ,DataCadastro\r\n" +
-                $"                        ,DataInicio\r\n" +
-                $"                        ,DataFim\r\n" + $"\t                    ,CONCAT(CONVERT(VARCHAR(10),DataInicio, 103), ' a ', CONVERT(VARCHAR(10),DataFim, 103)) AS Periodo\r\n" + $"                        ,DATEDIFF(day, DataInicio, DataFim) + 1 AS Dias\r\n" + $"\t                    ,Anunciante\r\n" + $"\t                    ,Marca\r\n" + $"\t                    ,VPI.Nome AS Veiculo\r\n" + $"\t                    ,Agencia\r\n" + $"                        ,NumeroPI\r\n" +
-                $"                        ,(SELECT TOP (1) [Data] \r\n" +
-                $"                            FROM \r\n" +
-                $"\t                            [mooh].[dbo].[CampanhaChanges]\r\n" +
-                $"                            WHERE \r\n" +
-                $"\t                            IdCampanha = {idCampanha}\r\n" +
-                $"\t                            AND IdStatusCampanha = 5) AS DataAtivacao\r\n" +
-                $"                    FROM\r\n" +
-                $"\t                    [dbo].[Campanha] C\r\n" + $"                    INNER JOIN \r\n" + $"\t                    [mooh].[dbo].[VeiculoPI] VPI ON VPI.IdVeiculoPI = C.IdVeiculoPI\r\n" + $"                    WHERE\r\n" +
-                $"\t                    [IdCampanha] = {idCampanha};";
+                var sql = $@" SELECT
+                         IdCampanha
+                        ,DataCadastro
+                        ,DataInicio
+                        ,DataFim
+                        ,CONCAT(CONVERT(VARCHAR(10),DataInicio, 103), ' a ', CONVERT(VARCHAR(10),DataFim, 103)) AS Periodo
+                        ,DATEDIFF(day, DataInicio, DataFim) + 1 AS Dias
+                        ,Anunciante
+                        ,Marca
+                        ,VPI.Nome AS Veiculo
+                        ,Agencia
+                        ,NumeroPI
+                        ,(SELECT TOP (1) [Data]
+                            FROM
+                                [mooh].[dbo].[CampanhaChanges]
+                            WHERE
+                                IdCampanha = {idCampanha}
+                                AND IdStatusCampanha = 5) AS DataAtivacao
+                    FROM
+                        [dbo].[Campanha] C
+                    INNER JOIN
+                        [mooh].[dbo].[VeiculoPI] VPI ON VPI.IdVeiculoPI = C.IdVeiculoPI
+                    WHERE
+                        [IdCampanha] = {idCampanha};";
 
                 using (var connection = BaseRepository.ConnectionSQL("OOH"))
                 {
@@ -168,27 +179,46 @@ namespace Repository.Ooh
 
             try
             {
-                var sql = string.Format($" SELECT\r\n" +
-                $"\t                                        *\r\n" + $"\t                                        ,ISNULL(CAST(Realizado AS decimal) * 100 / NULLIF(CAST(Previsto AS decimal),0),0) AS Percentual\r\n" + $"                                        FROM (\r\n" +
-                $"\t                                        SELECT \r\n" +
-                $"\t\t                                             CADP.[IdCircuito]\r\n" + $"\t\t                                            ,CADP.[Circuito] AS Nome\r\n" + $"\t\t                                            ,COUNT(DISTINCT CADP.[IdPontoOoh]) AS Pontos\r\n" + $"\t\t                                            ,CADP.[TotalTelasCircuito] AS Telas\r\n" + $"\t\t                                            ,SUM(CADP.[Previsto]) AS Previsto\r\n" + $"\t\t                                            ,SUM(ISNULL(CADR.[Realizado], 0)) AS Realizado\r\n" +
-                $"\t                                        FROM \r\n" +
-                $"\t\t                                        [mooh].[dbo].[CampanhaDashboardPrevisto] CADP\r\n" + $"\t                                        LEFT JOIN (\r\n" +
-                $"\t\t                                                SELECT \r\n" +
-                $"\t\t\t                                                     [Data]\r\n" + $"\t\t\t                                                    ,[IdCampanha]\r\n" + $"\t\t\t                                                    ,[IdCampanhaPontoOoh]\r\n" + $"                                                                ,[IdCircuito]\r\n" + $"\t\t\t                                                    ,SUM([Realizado]) AS Realizado\r\n" +
-                $"\t\t                                                FROM \r\n" +
-                $"\t\t\t                                                [mooh].[dbo].[CampanhaDashboard{table}]\r\n" +
-                $"\t\t                                                WHERE\r\n" +
-                $"\t\t\t                                                [IdCampanha] = {idCampanha}\r\n" +
-                $"\t\t                                                GROUP BY\r\n" +
-                $"\t\t\t                                                 [Data]\r\n" + $"\t\t\t                                                ,[IdCampanha]\r\n" + $"\t\t\t                                                ,[IdCampanhaPontoOoh]\r\n" + $"                                                            ,[IdCircuito]\r\n" + $"\t                                                  ) CADR ON CADR.[IdCampanha] = CADP.[IdCampanha] \r\n" + $"                                                            AND CADR.[IdCampanhaPontoOoh] = CADP.[IdCampanhaPontoOoh]\r\n" + $"                                                            AND CADR.[IdCircuito] = CADP.[IdCircuito]\r\n" + $"                                                            AND CADR.[Data] = CADP.[Data]\r\n" +
-                $"\t                                        WHERE\r\n" +
-                $"\t\t                                        CADP.[IdCampanha] = {idCampanha}\r\n" +
-                $"\t                                        GROUP BY\r\n" +
-                $"\t\t                                         CADP.[IdCircuito]\r\n" +
-                $"\t\t                                        ,CADP.[Circuito]\r\n" +
-                $"\t\t                                        ,CADP.[TotalTelasCircuito]\r\n" + $"                                        ) TBL;"
-            );
+                var sql = $@" SELECT
+                                            *
+                                            ,ISNULL(CAST(Realizado AS decimal) * 100 / NULLIF(CAST(Previsto AS decimal),0),0) AS Percentual
+                                        FROM (
+                                            SELECT
+                                                     CADP.[IdCircuito]
+                                                    ,CADP.[Circuito] AS Nome
+                                                    ,COUNT(DISTINCT CADP.[IdPontoOoh]) AS Pontos
+                                                    ,CADP.[TotalTelasCircuito] AS Telas
+                                                    ,SUM(CADP.[Previsto]) AS Previsto
+                                                    ,SUM(ISNULL(CADR.[Realizado], 0)) AS Realizado
+                                            FROM
+                                                [mooh].[dbo].[CampanhaDashboardPrevisto] CADP
+                                            LEFT JOIN (
+                                                        SELECT
+                                                                 [Data]
+                                                                ,[IdCampanha]
+                                                                ,[IdCampanhaPontoOoh]
+                                                                ,[IdCircuito]
+                                                                ,SUM([Realizado]) AS Realizado
+                                                        FROM
+                                                            [mooh].[dbo].[CampanhaDashboard{table}]
+                                                        WHERE
+                                                            [IdCampanha] = {idCampanha}
+                                                        GROUP BY
+                                                             [Data]
+                                                            ,[IdCampanha]
+                                                            ,[IdCampanhaPontoOoh]
+                                                            ,[IdCircuito]
+                                                      ) CADR ON CADR.[IdCampanha] = CADP.[IdCampanha]
+                                                            AND CADR.[IdCampanhaPontoOoh] = CADP.[IdCampanhaPontoOoh]
+                                                            AND CADR.[IdCircuito] = CADP.[IdCircuito]
+                                                            AND CADR.[Data] = CADP.[Data]
+                                            WHERE
+                                                CADP.[IdCampanha] = {idCampanha}
+                                            GROUP BY
+                                                 CADP.[IdCircuito]
+                                                ,CADP.[Circuito]
+                                                ,CADP.[TotalTelasCircuito]
+                                        ) TBL;";
 
                 using (var connection = BaseRepository.ConnectionSQL("OOH"))
                 {
@@ -214,15 +244,15 @@ namespace Repository.Ooh
                     whereCircuitos = $"AND IdCircuito IN ({circuitos})";
                 }
 
-                var sql = $"SELECT \r\n" +
-                $"                                     COUNT(DISTINCT Data) AS QtdDias\r\n" +
-                $"\t                                ,SUM(QtdDiasAtrasado) AS MediaQtdDiasAtrasado\r\n" +
-                $"\t                                ,COUNT(*) AS Total\r\n" +
-                $"                               FROM\r\n" +
-                $"\t                                [dbo].[CampanhaDashboardInvalidado]\r\n" +
-                $"                               WHERE\r\n" +
-                $"\t                                IdCampanha = {idCampanha}\r\n" +
-                $"\t                                {whereCircuitos}";
+                var sql = $@"SELECT
+                                     COUNT(DISTINCT Data) AS QtdDias
+                                    ,SUM(QtdDiasAtrasado) AS MediaQtdDiasAtrasado
+                                    ,COUNT(*) AS Total
+                               FROM
+                                    [dbo].[CampanhaDashboardInvalidado]
+                               WHERE
+                                    IdCampanha = {idCampanha}
+                                    {whereCircuitos}";
 
                 using (var connection = BaseRepository.ConnectionSQL("OOH"))
                 {
@@ -240,19 +270,19 @@ namespace Repository.Ooh
         {
             try
             {
-                var sql = string.Format($"SELECT TOP(5)\r\n" +
-                $"\t                                     CADI.IdCampanha \r\n" +
-                $"                                    FROM\r\n" +
-                $"\t                                    [dbo].[CampanhaDashboardInvalidado] CADI\r\n" +
-                $"                                    INNER JOIN\r\n" +
-                $"\t                                    [dbo].[Campanha] CA ON CA.IdCampanha = CADI.IdCampanha\r\n" +
-                $"                                    WHERE\r\n" +
-                $"\t                                    IdVeiculo =  {idVeiculo}\r\n" +
-                $"\t                                    AND CADI.IdCampanha <= {idCampanha}\r\n" +
-                $"                                    GROUP BY\r\n" +
-                $"\t                                    CADI.IdCampanha\r\n" +
-                $"                                    ORDER BY\r\n" +
-                $"\t                                    1 DESC");
+                var sql = $@"SELECT TOP(5)
+                                         CADI.IdCampanha
+                                    FROM
+                                        [dbo].[CampanhaDashboardInvalidado] CADI
+                                    INNER JOIN
+                                        [dbo].[Campanha] CA ON CA.IdCampanha = CADI.IdCampanha
+                                    WHERE
+                                        IdVeiculo =  {idVeiculo}
+                                        AND CADI.IdCampanha <= {idCampanha}
+                                    GROUP BY
+                                        CADI.IdCampanha
+                                    ORDER BY
+                                        1 DESC";
 
                 using (var connection = BaseRepository.ConnectionSQL("OOH"))
                 {
@@ -278,17 +308,17 @@ namespace Repository.Ooh
                     whereCircuitos = $"AND IdCircuito IN ({circuitos})";
                 }
 
-                var sql = $" SELECT \r\n" +
-                $"\t                                     IdStatusInvalidado\r\n" +
-                $"\t                                    ,COUNT(Insercoes) AS QtdeIndicador\r\n" +
-                $"\t                                    ,SUM(Realizado) AS Realizado\r\n" +
-                $"                                    FROM\r\n" +
-                $"\t                                    [dbo].[CampanhaDashboardInvalidado]\r\n" +
-                $"                                    WHERE\r\n" +
-                $"\t                                IdCampanha = {idCampanha}\r\n" +
-                $"\t                                {whereCircuitos}\r\n" +
-                $"                                    GROUP BY\r\n" +
-                $"\t                                    IdStatusInvalidado";
+                var sql = $@" SELECT
+                                         IdStatusInvalidado
+                                        ,COUNT(Insercoes) AS QtdeIndicador
+                                        ,SUM(Realizado) AS Realizado
+                                    FROM
+                                        [dbo].[CampanhaDashboardInvalidado]
+                                    WHERE
+                                    IdCampanha = {idCampanha}
+                                    {whereCircuitos}
+                                    GROUP BY
+                                        IdStatusInvalidado";
 
                 using (var connection = BaseRepository.ConnectionSQL("OOH"))
                 {
@@ -325,22 +355,62 @@ namespace Repository.Ooh
                 var whereCircuitos = idCircuitos.Length > 0 ? $"AND [IdCircuito] IN ({circuitos})" : string.Empty;
                 var whereCircuitosPrevisto = idCircuitos.Length > 0 ? $"AND CADP.[IdCircuito] IN ({circuitos})" : string.Empty;
 
-                var sql = $" SELECT \r\n" +
-                $"                                                 CA.[IdVeiculo]\r\n" + $"                                              ,CADP.[Data]\r\n" + $"                                              ,CADP.[DiaDaSemana]\r\n" + $"                                              ,CADP.[IdCampanha]\r\n" + $"                                              ,CADP.[IdCircuito]\r\n" + $"                                              ,CADP.[Circuito]\r\n" + $"                                              ,CADP.[CodigoPontoOohFiliado]\r\n" + $"                                              ,CADP.[Ponto]\r\n" + $"                                              ,CADP.[Setor]\r\n" + $"                                              ,CADP.[IdAdminAreaLevel1]\r\n" + $"                                              ,CADP.[AdminAreaLevel1ShortName]\r\n" + $"                                              ,CADP.[AdminAreaLevel1LongName]\r\n" + $"                                              ,CADP.[IdAdminAreaLevel2]\r\n" + $"                                              ,CADP.[AdminAreaLevel2LongName]\r\n" + $"                                              ,CADP.[TotalPrevistoCircuito]\r\n" + $"                                              ,CADP.[QtdDias]\r\n" + $"                                              ,CADP.[TotalTelasCircuitoNoDia]\r\n" + $"                                              ,CADP.[TotalTelasCircuito]\r\n" + $"                                              ,CADP.[Telas] AS TelasPrevisto\r\n" + $"                                              ,CADP.[Previsto]\r\n" +
-                $"\t                                          ,ISNULL(CADR.[Telas], 0) AS TelasRealizado\r\n" +
-                $"\t                                          ,ISNULL([Realizado], 0) AS Realizado\r\n" +
-                $"                                        FROM \r\n" +
-                $"\t                                        [mooh].[dbo].[CampanhaDashboardPrevisto] CADP\r\n" + $"                                        INNER JOIN\r\n" + $"                                            [mooh].[dbo].[Campanha] CA ON CADP.[IdCampanha] = CA.[IdCampanha]\r\n" + $"                                        {joinJustificativa} JOIN (\r\n" +
-                $"\t                                                SELECT \r\n" +
-                $"\t\t                                                   [Data]\r\n" + $"\t\t                                                  ,[IdCampanha]\r\n" + $"\t\t                                                  ,[IdCampanhaPontoOoh]\r\n" + $"                                                          ,[IdCircuito]\r\n" + $"\t\t                                                  ,[Telas]\r\n" + $"\t\t                                                  ,SUM([Realizado]) AS Realizado\r\n" +
-                $"\t                                                FROM \r\n" +
-                $"\t\t                                                [mooh].[dbo].[CampanhaDashboard{table}] C\r\n" +
-                $"\t                                                WHERE\r\n" + $"                                                        [IdCampanha] = {idCampanha}\r\n" + $"\t\t                                                {whereCircuitos}\r\n" + $"                                                        {filtroWhereStatusInvalidadoJoin}\r\n" +
-                $"\t                                                GROUP BY\r\n" +
-                $"\t\t                                                 [Data]\r\n" + $"\t\t                                                ,[IdCampanha]\r\n" + $"\t\t                                                ,[IdCampanhaPontoOoh]\r\n" + $"                                                        ,[IdCircuito]\r\n" + $"                                                        ,[Telas]\r\n" + $"                                                   ) CADR ON CADR.[IdCampanha] = CADP.[IdCampanha] \r\n" + $"                                                         AND CADR.[IdCampanhaPontoOoh] = CADP.[IdCampanhaPontoOoh]\r\n" + $"                                                         AND CADR.[IdCircuito] = CADP.[IdCircuito]\r\n" + $"                                                         AND CADR.[Data] = CADP.[Data]\r\n" +
-                $"                                        WHERE\r\n" + $"                                            CADP.[IdCampanha] = {idCampanha}\r\n" +
-                $"\t                                        {whereCircuitosPrevisto}\r\n" +
-                $"                                        ORDER BY \r\n" + $"                                            CADP.[Data];";
+                var sql = $@" SELECT
+                                                 CA.[IdVeiculo]
+                                              ,CADP.[Data]
+                                              ,CADP.[DiaDaSemana]
+                                              ,CADP.[IdCampanha]
+                                              ,CADP.[IdCircuito]
+                                              ,CADP.[Circuito]
+                                              ,CADP.[CodigoPontoOohFiliado]
+                                              ,CADP.[Ponto]
+                                              ,CADP.[Setor]
+                                              ,CADP.[IdAdminAreaLevel1]
+                                              ,CADP.[AdminAreaLevel1ShortName]
+                                              ,CADP.[AdminAreaLevel1LongName]
+                                              ,CADP.[IdAdminAreaLevel2]
+                                              ,CADP.[AdminAreaLevel2LongName]
+                                              ,CADP.[TotalPrevistoCircuito]
+                                              ,CADP.[QtdDias]
+                                              ,CADP.[TotalTelasCircuitoNoDia]
+                                              ,CADP.[TotalTelasCircuito]
+                                              ,CADP.[Telas] AS TelasPrevisto
+                                              ,CADP.[Previsto]
+                                              ,ISNULL(CADR.[Telas], 0) AS TelasRealizado
+                                              ,ISNULL([Realizado], 0) AS Realizado
+                                        FROM
+                                            [mooh].[dbo].[CampanhaDashboardPrevisto] CADP
+                                        INNER JOIN
+                                            [mooh].[dbo].[Campanha] CA ON CADP.[IdCampanha] = CA.[IdCampanha]
+                                        {joinJustificativa} JOIN (
+                                                    SELECT
+                                                           [Data]
+                                                          ,[IdCampanha]
+                                                          ,[IdCampanhaPontoOoh]
+                                                          ,[IdCircuito]
+                                                          ,[Telas]
+                                                          ,SUM([Realizado]) AS Realizado
+                                                    FROM
+                                                        [mooh].[dbo].[CampanhaDashboard{table}] C
+                                                    WHERE
+                                                        [IdCampanha] = {idCampanha}
+                                                        {whereCircuitos}
+                                                        {filtroWhereStatusInvalidadoJoin}
+                                                    GROUP BY
+                                                         [Data]
+                                                        ,[IdCampanha]
+                                                        ,[IdCampanhaPontoOoh]
+                                                        ,[IdCircuito]
+                                                        ,[Telas]
+                                                   ) CADR ON CADR.[IdCampanha] = CADP.[IdCampanha]
+                                                         AND CADR.[IdCampanhaPontoOoh] = CADP.[IdCampanhaPontoOoh]
+                                                         AND CADR.[IdCircuito] = CADP.[IdCircuito]
+                                                         AND CADR.[Data] = CADP.[Data]
+                                        WHERE
+                                            CADP.[IdCampanha] = {idCampanha}
+                                            {whereCircuitosPrevisto}
+                                        ORDER BY
+                                            CADP.[Data];";
 
                 using (var connection = BaseRepository.ConnectionSQL("OOH"))
                 {
@@ -366,15 +436,18 @@ namespace Repository.Ooh
                 // An empty circuit list filters no circuit, as in DadosCircuitos.
                 var whereCircuitos = idCircuitos.Length > 0 ? $"AND CADR.[IdCircuito] IN ({circuitos})" : string.Empty;
 
-                var sql = $" SELECT \r\n" +
-                $"\t                                         CADR.[Hora]\r\n" +
-                $"\t                                        ,(SUM(CADR.[Realizado]) / {qtdDias}) AS Realizado\r\n" +
-                $"                                        FROM\r\n" +
-                $"\t                                        [mooh].[dbo].[CampanhaDashboard{table}] CADR\r\n" +
-                $"                                        WHERE\r\n" + $"                                            CADR.[IdCampanha] = {idCampanha}\r\n" +
-                $"\t                                        {whereCircuitos}\r\n" +
-                $"                                        GROUP BY\r\n" + $"                                            CADR.[Hora]\r\n" +
-                $"                                        ORDER BY \r\n" + $"                                            CADR.[Hora];";
+                var sql = $@" SELECT
+                                             CADR.[Hora]
+                                            ,(SUM(CADR.[Realizado]) / {qtdDias}) AS Realizado
+                                        FROM
+                                            [mooh].[dbo].[CampanhaDashboard{table}] CADR
+                                        WHERE
+                                            CADR.[IdCampanha] = {idCampanha}
+                                            {whereCircuitos}
+                                        GROUP BY
+                                            CADR.[Hora]
+                                        ORDER BY
+                                            CADR.[Hora];";
 
                 using (var connection = BaseRepository.ConnectionSQL("OOH"))
                 {
