@@ -19,12 +19,12 @@ namespace Services.Ooh
     public class DashboardOohServices
     {
         private readonly DashboardOohRepository _dashboardOohRepository;
-        private readonly CodigosOpPainelRepository _followUpPainelRepository;
+        private readonly CodigosOpPainelRepository _codigosOpPainelRepository;
 
         public DashboardOohServices()
         {
             _dashboardOohRepository = new DashboardOohRepository();
-            _followUpPainelRepository = new CodigosOpPainelRepository();
+            _codigosOpPainelRepository = new CodigosOpPainelRepository();
         }
 
         public async Task<PeriodRevenue> GetPeriod()
@@ -51,17 +51,17 @@ namespace Services.Ooh
             var anunciantes = new List<int>();
 
             // Users of company 47 or profile 2 get no advertiser list. Every other user is limited
-            // to the advertisers the follow-up repository returns for them.
+            // to the advertisers that GetIdAnunciantes returns for them.
             if (filter.User.IdCompany != 47 && filter.User.IdProfile != 2)
             {
-                var anuncianteshid = await _followUpPainelRepository.GetIdAnunciantes(filter.User);
-                if (anuncianteshid != null) anunciantes = anuncianteshid.ToList();
+                var idAnunciantes = await _codigosOpPainelRepository.GetIdAnunciantes(filter.User);
+                if (idAnunciantes != null) anunciantes = idAnunciantes.ToList();
 
                 // The responsible-vehicle bypass is only checked for profile 3 users who have no
                 // advertisers.
                 if (veiculo && anunciantes.Count() == 0)
                 {
-                    bypassAnunciante = await _followUpPainelRepository.CheckUsuarioOOHVeiculoResponsavel(filter.User);
+                    bypassAnunciante = await _codigosOpPainelRepository.CheckUsuarioOOHVeiculoResponsavel(filter.User);
                 }
             }
 
@@ -140,7 +140,7 @@ namespace Services.Ooh
                     };
 
                     var porAtrasoChart = new Chart() { Name = "Por Atraso" };
-                    var porDupliciadeChart = new Chart() { Name = "Por Duplicidade" };
+                    var porDuplicidadeChart = new Chart() { Name = "Por Duplicidade" };
                     var porSemanaChart = new Chart() { Name = "Por Dia Semana" };
                     var porHorarioChart = new Chart() { Name = "Por Horário" };
                     var porTempoOPChart = new Chart() { Name = "Por Tempo OP" };
@@ -156,15 +156,15 @@ namespace Services.Ooh
                         // The rounded percentage goes through Convert.ToInt16, so it must fit the
                         // Int16 range or this throws. The outer catch would then return an empty
                         // DashboardDados.
-                        porAtrasoChart.Data.Add((int)Convert.ToInt16(Math.Round(totaisInvalidadosHistorico.PorAtrasoPercentual, 0)));
-                        porDupliciadeChart.Data.Add((int)Convert.ToInt16(Math.Round(totaisInvalidadosHistorico.PorDuplicidadePercentual, 0)));
-                        porSemanaChart.Data.Add((int)Convert.ToInt16(Math.Round(totaisInvalidadosHistorico.PorSemanaPercentual, 0)));
-                        porHorarioChart.Data.Add((int)Convert.ToInt16(Math.Round(totaisInvalidadosHistorico.PorHorarioPercentual, 0)));
-                        porTempoOPChart.Data.Add((int)Convert.ToInt16(Math.Round(totaisInvalidadosHistorico.PorTempoOpPercentual, 0)));
+                        porAtrasoChart.Data.Add(Convert.ToInt16(Math.Round(totaisInvalidadosHistorico.PorAtrasoPercentual, 0)));
+                        porDuplicidadeChart.Data.Add(Convert.ToInt16(Math.Round(totaisInvalidadosHistorico.PorDuplicidadePercentual, 0)));
+                        porSemanaChart.Data.Add(Convert.ToInt16(Math.Round(totaisInvalidadosHistorico.PorSemanaPercentual, 0)));
+                        porHorarioChart.Data.Add(Convert.ToInt16(Math.Round(totaisInvalidadosHistorico.PorHorarioPercentual, 0)));
+                        porTempoOPChart.Data.Add(Convert.ToInt16(Math.Round(totaisInvalidadosHistorico.PorTempoOpPercentual, 0)));
                     }
 
                     totaisInvalidadosChart.SerieData.Add(porAtrasoChart);
-                    totaisInvalidadosChart.SerieData.Add(porDupliciadeChart);
+                    totaisInvalidadosChart.SerieData.Add(porDuplicidadeChart);
                     totaisInvalidadosChart.SerieData.Add(porSemanaChart);
                     totaisInvalidadosChart.SerieData.Add(porHorarioChart);
                     totaisInvalidadosChart.SerieData.Add(porTempoOPChart);
@@ -415,28 +415,28 @@ namespace Services.Ooh
                     totaisInvalidados.PorDuplicidadeRealizado = duplicados.Realizado;
                 }
 
-                var DentroDoTempoOp = realizadoIndicadores.FirstOrDefault(w => w.IdStatusInvalidado == InvalidadoEnum.DentroDoTempoOp.GetHashCode());
+                var dentroDoTempoOp = realizadoIndicadores.FirstOrDefault(w => w.IdStatusInvalidado == InvalidadoEnum.DentroDoTempoOp.GetHashCode());
 
-                if (DentroDoTempoOp != null)
+                if (dentroDoTempoOp != null)
                 {
-                    totaisInvalidados.PorTempoOp = DentroDoTempoOp.QtdeIndicador;
-                    totaisInvalidados.PorTempoOpRealizado = DentroDoTempoOp.Realizado;
+                    totaisInvalidados.PorTempoOp = dentroDoTempoOp.QtdeIndicador;
+                    totaisInvalidados.PorTempoOpRealizado = dentroDoTempoOp.Realizado;
                 }
 
-                var PosicionadoEmDiaNaoContratado = realizadoIndicadores.FirstOrDefault(w => w.IdStatusInvalidado == InvalidadoEnum.PosicionadoEmDiaNaoContratado.GetHashCode());
+                var posicionadoEmDiaNaoContratado = realizadoIndicadores.FirstOrDefault(w => w.IdStatusInvalidado == InvalidadoEnum.PosicionadoEmDiaNaoContratado.GetHashCode());
 
-                if (PosicionadoEmDiaNaoContratado != null)
+                if (posicionadoEmDiaNaoContratado != null)
                 {
-                    totaisInvalidados.PorSemana = PosicionadoEmDiaNaoContratado.QtdeIndicador;
-                    totaisInvalidados.PorSemanaRealizado = PosicionadoEmDiaNaoContratado.Realizado;
+                    totaisInvalidados.PorSemana = posicionadoEmDiaNaoContratado.QtdeIndicador;
+                    totaisInvalidados.PorSemanaRealizado = posicionadoEmDiaNaoContratado.Realizado;
                 }
 
-                var PosicionadoEmHorarioNaoContratado = realizadoIndicadores.FirstOrDefault(w => w.IdStatusInvalidado == InvalidadoEnum.PosicionadoEmHorarioNaoContratado.GetHashCode());
+                var posicionadoEmHorarioNaoContratado = realizadoIndicadores.FirstOrDefault(w => w.IdStatusInvalidado == InvalidadoEnum.PosicionadoEmHorarioNaoContratado.GetHashCode());
 
-                if (PosicionadoEmHorarioNaoContratado != null)
+                if (posicionadoEmHorarioNaoContratado != null)
                 {
-                    totaisInvalidados.PorHorario = PosicionadoEmHorarioNaoContratado.QtdeIndicador;
-                    totaisInvalidados.PorHorarioRealizado = PosicionadoEmHorarioNaoContratado.Realizado;
+                    totaisInvalidados.PorHorario = posicionadoEmHorarioNaoContratado.QtdeIndicador;
+                    totaisInvalidados.PorHorarioRealizado = posicionadoEmHorarioNaoContratado.Realizado;
                 }
 
                 var comAtraso = realizadoIndicadores.FirstOrDefault(w => w.IdStatusInvalidado == InvalidadoEnum.ComAtraso.GetHashCode());
