@@ -19,10 +19,10 @@ namespace Repository.Associe
         /// </summary>
         public IEnumerable<Pedido> Get(int? id)
         {
-            string aux = "";
+            string whereStatus = "";
             if (id != null)
             {
-                aux = $"WHERE A.[idAssocieStatus] = {id}";
+                whereStatus = $"WHERE A.[idAssocieStatus] = {id}";
             }
             using (IDbConnection cn = BaseRepository.ConnectionSQL("QUAVOMEX"))
             {
@@ -38,7 +38,7 @@ namespace Repository.Associe
                                $"	    [cysatix].[dbo].[Associe] A" +
                                $"    INNER JOIN" +
                                $"        [cysatix].[dbo].[AssocieStatus] S ON A.[idAssocieStatus] = S.[idAssocieStatus]" +
-                               $"    {aux}" +
+                               $"    {whereStatus}" +
                                $"    ORDER BY" +
                                $"        [protocolo] DESC;";
 
@@ -51,12 +51,6 @@ namespace Repository.Associe
         /// </summary>
         public string Post(AlteraStatus alteraStatus)
         {
-            string observacao = null;
-            if (alteraStatus.Observacoes != null)
-            {
-                observacao = alteraStatus.Observacoes;
-            }
-
             string msg;
             try
             {
@@ -163,7 +157,7 @@ namespace Repository.Associe
                                         "        ,[dataHoraStatus] = '{1}'" +
                                         "        ,[observacoes] = @observacoes" +
                                         "        WHERE [protocolo] = {2}", alteraStatus.IdAssocieStatus, DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), alteraStatus.Protocolo);
-                    cn.Execute(query, new { observacoes = observacao });
+                    cn.Execute(query, new { observacoes = alteraStatus.Observacoes });
                 }
                 msg = "OK";
 

@@ -17,10 +17,10 @@ namespace Repository.Associe
         /// </summary>
         public IEnumerable<AssocieStatus> Get(int? id)
         {
-            string aux = "";
+            string whereStatus = "";
             if (id != null)
             {
-                aux = $"WHERE [idAssocieStatus] = {id}";
+                whereStatus = $"WHERE [idAssocieStatus] = {id}";
             }
             // Uses the SQL Server connection named "QUAVOMEX", not MySQL.
             using (IDbConnection cn = BaseRepository.ConnectionSQL("QUAVOMEX"))
@@ -30,7 +30,7 @@ namespace Repository.Associe
                                $"        ,[associeStatus] AS [DescAssocieStatus]" +
                                $"    FROM " +
                                $"        [cysatix].[dbo].[AssocieStatus]" +
-                               $"    {aux}" +
+                               $"    {whereStatus}" +
                                $"    ORDER BY" +
                                $"        [associeStatus] ASC;";
 

@@ -20,34 +20,34 @@ namespace Repository.Associe
             DateTime datePeriod = DateTime.Now;
 
             float ubc = RevenueCommon.GetValueUbc(datePeriod);
-            IEnumerable<CompanyRangeMetric> lstAssocieByMetric = RevenueCommon.GetListCompanyRangeMetric(datePeriod, id);
+            IEnumerable<CompanyRangeMetric> lstCompanyRangeMetric = RevenueCommon.GetListCompanyRangeMetric(datePeriod, id);
             IEnumerable<CompanyRangeVehicle> lstCompanyRangeVehicle = RevenueCommon.GetListCompanyMaxRangeVehicle(datePeriod, id);
             IEnumerable<CompanyContribution> lstCompanyContribution = RevenueCommon.GetListCompanyContribution(datePeriod, id);
             // The top-level man-hour values come from the first metric range only. With no ranges
             // they are 0.
-            AssocieValor lstAssocieValor = new AssocieValor()
+            AssocieValor associeValor = new AssocieValor()
             {
-                ManHour = lstAssocieByMetric.Count() > 0 ? RevenueCommon.GetValue(ubc, lstAssocieByMetric.FirstOrDefault().ManHour) : 0,
-                ManHourSpecial = lstAssocieByMetric.Count() > 0 ? RevenueCommon.GetValue(ubc, lstAssocieByMetric.FirstOrDefault().ManHourSpecial) : 0,
+                ManHour = lstCompanyRangeMetric.Count() > 0 ? RevenueCommon.GetValue(ubc, lstCompanyRangeMetric.FirstOrDefault().ManHour) : 0,
+                ManHourSpecial = lstCompanyRangeMetric.Count() > 0 ? RevenueCommon.GetValue(ubc, lstCompanyRangeMetric.FirstOrDefault().ManHourSpecial) : 0,
             };
 
             // Each range is copied with its amounts converted and its metric label kept. The
             // CompanyRangeMetric, CompanyRangeVehicle and CompanyContribution lists are assumed to
             // be created by AssocieValor's constructor.
-            foreach (CompanyRangeMetric associeValorMetric in lstAssocieByMetric)
+            foreach (CompanyRangeMetric companyRangeMetric in lstCompanyRangeMetric)
             {
-                lstAssocieValor.CompanyRangeMetric.Add(new CompanyRangeMetric()
+                associeValor.CompanyRangeMetric.Add(new CompanyRangeMetric()
                 {
-                    Metric = associeValorMetric.Metric,
-                    Value = RevenueCommon.GetValue(ubc, associeValorMetric.Value),
-                    ManHour = RevenueCommon.GetValue(ubc, associeValorMetric.ManHour),
-                    ManHourSpecial = RevenueCommon.GetValue(ubc,  associeValorMetric.ManHourSpecial)
+                    Metric = companyRangeMetric.Metric,
+                    Value = RevenueCommon.GetValue(ubc, companyRangeMetric.Value),
+                    ManHour = RevenueCommon.GetValue(ubc, companyRangeMetric.ManHour),
+                    ManHourSpecial = RevenueCommon.GetValue(ubc,  companyRangeMetric.ManHourSpecial)
                 });
             }
 
             foreach (CompanyRangeVehicle companyRangeVehicle in lstCompanyRangeVehicle)
             {
-                lstAssocieValor.CompanyRangeVehicle.Add(new CompanyRangeVehicle()
+                associeValor.CompanyRangeVehicle.Add(new CompanyRangeVehicle()
                 {
                     Vehicle = companyRangeVehicle.Vehicle,
                     Value = RevenueCommon.GetValue(ubc, companyRangeVehicle.Value)                    
@@ -56,7 +56,7 @@ namespace Repository.Associe
             
             foreach (CompanyContribution companyContribution in lstCompanyContribution)
             {
-                lstAssocieValor.CompanyContribution.Add(new CompanyContribution()
+                associeValor.CompanyContribution.Add(new CompanyContribution()
                 {
                     Contribution = companyContribution.Contribution,
                     Description = companyContribution.Description,                    
@@ -64,7 +64,7 @@ namespace Repository.Associe
                 });
             }
 
-            return lstAssocieValor;
+            return associeValor;
         }
     }
 }

@@ -66,7 +66,7 @@ namespace Repository.Controladas
                             " + condicaoVeiculos + @"
                             AND P.codCirculacao IN (1,2,3,5,6,9,10,11)
                             AND P.codTipoPublicacao NOT IN (11)
-                            " + condicaoEstado + "" + @"
+                            " + condicaoEstado + @"
                     ORDER BY
                             idVeiculo, idTipoFormato, idTipoDiscriminacao, ordem;";
 
@@ -124,7 +124,7 @@ namespace Repository.Controladas
                     WHERE
                             " + periodo + @" BETWEEN CONCAT(CR.ano,IF(CR.mes < 10,CONCAT(0,CR.mes),CR.mes)) AND CONCAT(CR.anoFinal,IF(CR.mesFinal < 10,CONCAT(0,CR.mesFinal),CR.mesFinal))
                             " + condicaoVeiculos + @"
-                            " + condicaoEstado + "" + @"
+                            " + condicaoEstado + @"
                     ORDER BY
                             idVeiculo, idTipoFormato, idTipoDiscriminacao, ordem;";
 
